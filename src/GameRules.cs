@@ -152,7 +152,7 @@ namespace BrikWars
             int targetSize;
             if (thisMesh == null)
             {
-                targetSize = (int)Math.Floor(thisAttack.Defender.Size / 2);
+                targetSize = (int)Math.Floor(thisAttack.Defender.Size / 2f);
             }
             else
             {

@@ -245,13 +245,13 @@ namespace BrikWars {
 		#region INetworkUpdate Members
 
 		public void OnMsgFromServer(NetBuffer msg) {
-			NetMessageType type = (NetMessageType)msg.ReadInt32();
+			int type = msg.ReadInt32();
 			switch (type) {
-				case NetMessageType.PLAYER_INFO:
+				case BWNetMessage.PlayerID:
 					int pid = msg.ReadInt32();
 					this.Battle.Player = pid;
 					break;
-				case NetMessageType.GAME_TO_CLIENT:
+				case BWNetMessage.StartGameMsg:
 					gameStartStatus.Add("   Downloading game info from " + mpHost);
 					int packLen = msg.ReadInt32();
 					if (!IsValidLength(msg, packLen)) {

@@ -95,11 +95,11 @@ namespace BrikWars
 			foreach (BrickGroup unit in playerArmy.Units)
 			{
 				unit2 = null;
-				if (unit.UnitType == UnitType.MINI_FIG)
+				if (unit.UnitType == BrickGroup.UNIT_Minifig)
 				{
 					unit2 = new Minifig((Minifig)unit);
 				}
-				else if (unit.UnitType == UnitType.CONSTRUCT)
+				else if (unit.UnitType == BrickGroup.UNIT_Construct)
 				{
 					unit2 = new Construct((Construct)unit);
 				}
@@ -304,7 +304,7 @@ namespace BrikWars
 				if (mouseDelta.LeftButton == ButtonState.Pressed)
 				{
 					//Clear this up before a new selection
-					if (selectedEnemyFig != null && selectedEnemyFig.UnitType == UnitType.CONSTRUCT)
+					if (selectedEnemyFig != null && selectedEnemyFig.UnitType == BrickGroup.UNIT_Construct)
 					{
 						var selFigConst = (Construct)selectedEnemyFig;
 						selFigConst.ConstructModel.HighLightClear();
@@ -335,7 +335,7 @@ namespace BrikWars
 						{
 							//Set the enemy fig so we can see the fig stats
 							BrickGroup endSel = newSelect[0];
-							if (!IsMyUnit(endSel) || endSel.UnitType == UnitType.CONSTRUCT)
+							if (!IsMyUnit(endSel) || endSel.UnitType == BrickGroup.UNIT_Construct)
 							{
 								selectedEnemyFig = endSel;
 							}
@@ -344,7 +344,7 @@ namespace BrikWars
 								selectedEnemyFig = null;
 							}
 							if (AltKeyPressed &&
-								(endSel.UnitType == UnitType.CONSTRUCT) &&
+								(endSel.UnitType == BrickGroup.UNIT_Construct) &&
 								(!IsMyUnit(endSel)))
 							{
 								selectedTargetMesh = selector.GetMeshSelect(endSel);
@@ -440,9 +440,9 @@ namespace BrikWars
 		/// <param name="selectedConstruct"></param>
 		private void EnterExitVehicle(BrickGroup selectedUnit, BrickGroup selectedConstruct)
 		{
-			if (selectedUnit.UnitType == UnitType.MINI_FIG &&
+			if (selectedUnit.UnitType == BrickGroup.UNIT_Minifig &&
 				selectedConstruct != null &&
-				selectedConstruct.UnitType == UnitType.CONSTRUCT &&
+				selectedConstruct.UnitType == BrickGroup.UNIT_Construct &&
 				IsMyUnit(selectedUnit))
 			{
 				var targetVeh = (Construct)selectedConstruct;
@@ -471,7 +471,7 @@ namespace BrikWars
 
 				}
 			}
-			else if (selectedUnit.UnitType == UnitType.CONSTRUCT && IsMyUnit(selectedUnit))
+			else if (selectedUnit.UnitType == BrickGroup.UNIT_Construct && IsMyUnit(selectedUnit))
 			{
 				if (GamePhase.SetupPhase || GamePhase.CurrentPhase == GamePhase.Phase.Action)
 				{
@@ -513,7 +513,7 @@ namespace BrikWars
             //
             foreach (var unit in selectedPlayerUnits.ToList())
             {
-                if (unit.UnitType == UnitType.CONSTRUCT)
+                if (unit.UnitType == BrickGroup.UNIT_Construct)
                 {
                     var veh = (Construct)unit;
                     if (veh.Driver == null)
@@ -791,7 +791,7 @@ namespace BrikWars
 		/// <param name="selectedUnit"></param>
 		private void UpdatePlayerMoveOwnUnit(BrickGroup selectedUnit)
 		{
-			if (selectedUnit.UnitType == UnitType.MINI_FIG && ((Minifig)selectedUnit).IsDriving)
+			if (selectedUnit.UnitType == BrickGroup.UNIT_Minifig && ((Minifig)selectedUnit).IsDriving)
 			{
 				return;
 			}
@@ -880,7 +880,7 @@ namespace BrikWars
 				//Look for preferred unit type (ie one that has a driver if its a construct)
 				foreach (var hitunit in hits.Values)
 				{
-					if (hitunit.UnitType != UnitType.CONSTRUCT || ((Construct)hitunit).Driver != null)
+					if (hitunit.UnitType != BrickGroup.UNIT_Construct || ((Construct)hitunit).Driver != null)
 					{
 						newselectedUnit = hitunit;
 					}
@@ -889,7 +889,7 @@ namespace BrikWars
 				//is to cycle through stacked units
 				if (currentlySelected != null && currentlySelected.Contains(newselectedUnit) && GamePhase.CurrentPhase == GamePhase.Phase.Action)
 				{
-					if (newselectedUnit.UnitType == UnitType.CONSTRUCT)
+					if (newselectedUnit.UnitType == BrickGroup.UNIT_Construct)
 					{
 						var veh = (Construct)newselectedUnit;
 						if (veh.Driver != null)
@@ -1053,25 +1053,25 @@ namespace BrikWars
                 //
                 // update the global move state
                 //
-			case (int)GameRules.MsgType.GamePhase:
+			case BWNetMessage.GamePhase:
 				var playerNum = msg.ReadInt32();
 				var phase = (GamePhase.Phase)Enum.Parse(typeof(GamePhase.Phase), msg.ReadString());
 				NextGamePhase(playerNum);
 				break;
 
-			case (int)GameRules.MsgType.Move:
+			case BWNetMessage.UnitMove:
 				HandleUnitMove(msg);
                 break;
 
-            case (int)GameRules.MsgType.Rotate:
+            case BWNetMessage.Rotation:
                 HandleRotate(msg);
                 break;
 
-            case (int)GameRules.MsgType.EnterExit:
+            case BWNetMessage.EnterExit:
                 HandleEnterExit(msg);
                 break;
 
-            case (int)GameRules.MsgType.Result:
+            case BWNetMessage.AttackResult:
                 HandleAttackResult(msg);
                 break;
 
@@ -1168,21 +1168,21 @@ namespace BrikWars
 
             // move unit command
             //
-			case (int)GameRules.MsgType.Move:
+			case BWNetMessage.UnitMove:
 				HandleUnitMove(msg);
 				break;
 
-            case (int)GameRules.MsgType.Rotate:
+            case BWNetMessage.Rotation:
                 HandleRotate(msg);
                 break;
 
-            case (int)GameRules.MsgType.EnterExit:
+            case BWNetMessage.EnterExit:
                 HandleEnterExit(msg);
                 break;
             //
             // Player ending one of their phases
             //
-            case (int)GameRules.MsgType.GamePhase:
+            case BWNetMessage.GamePhase:
                     
                 //Update local game state
                     NextGamePhase(BWGame.network.Players[originator]);
@@ -1191,7 +1191,7 @@ namespace BrikWars
             //
             // Player attacking with one of a multi-selection of their units at an enemy
             //
-            case (int)GameRules.MsgType.Result:
+            case BWNetMessage.AttackResult:
 				HandleAttackResult(msg);
 				break;
 					

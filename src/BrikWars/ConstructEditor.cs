@@ -328,7 +328,7 @@ namespace BrikWars
 
         public void NewUnit()
         {
-            Construct = new Construct(ArmyEditor.currentArmy, BWGame, null, camera, "");
+            Construct = new Construct(ArmyEditor.currentArmy, BWGame, ArmyEditor.DummyTerrain, camera, "");
             ResetMenus();
         }
 

@@ -325,7 +325,7 @@ namespace BrikWars
                         this.UsedActionThisTurn = true;
                     }
 
-                    if (BWGame.network.Mode != BrikWars.NetworkMode.Mode.Local && minifig.ArmyNum == BWGame.battle.Player)
+                    if (BWGame.network.Mode != NetworkMode.Off && minifig.ArmyNum == BWGame.battle.Player)
                     {
                         BWGame.network.SendEnterExit(minifig, this, true);
                     }

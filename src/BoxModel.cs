@@ -1,0 +1,6 @@
+namespace BrikWars
+{
+    public class BoxModel
+    {
+    }
+}
