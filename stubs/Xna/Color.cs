@@ -84,7 +84,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public static bool operator !=(Color a, Color b) { return a.packedValue != b.packedValue; }
         public override bool Equals(object obj) { return obj is Color && ((Color)obj).packedValue == packedValue; }
         public override int GetHashCode() { return packedValue.GetHashCode(); }
-        public override string ToString() { return "{R:" + R + " G:" + G + " B:" + B + " A:" + A + "}"; }
 
         public static Color TransparentWhite { get { return Named(0x00FFFFFF); } }
         public static Color White { get { return Named(0xFFFFFFFF); } }

@@ -17,8 +17,6 @@ namespace Microsoft.Xna.Framework
 
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.X + b.X, a.Y + b.Y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.X - b.X, a.Y - b.Y); }
-
-        public override string ToString() { return "{X:" + X + " Y:" + Y + "}"; }
     }
 
     [Serializable]
@@ -110,7 +108,6 @@ namespace Microsoft.Xna.Framework
 
         public override bool Equals(object obj) { return obj is Point && ((Point)obj).X == X && ((Point)obj).Y == Y; }
         public override int GetHashCode() { return X * 7919 + Y; }
-        public override string ToString() { return "{X:" + X + " Y:" + Y + "}"; }
     }
 
     [Serializable]
