@@ -5,7 +5,6 @@
 using System;
 using System.Drawing;
 using Drawing = System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 using Microsoft.Xna.Framework.Graphics.PackedVector;
 using Forms = System.Windows.Forms;
