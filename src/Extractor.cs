@@ -27,14 +27,15 @@ namespace BrikWars
             {
                 int offset = vertices.Count;
                 Vector3[] positions = new Vector3[part.NumVertices];
-                mesh.VertexBuffer.GetData<Vector3>(positions);
+                mesh.VertexBuffer.GetData<Vector3>(part.StreamOffset + part.BaseVertex * part.VertexStride, positions,
+                    0, part.NumVertices, part.VertexStride);
                 foreach (Vector3 position in positions)
                 {
                     vertices.Add(Vector3.Transform(position, transform));
                 }
 
                 short[] triangles = new short[part.PrimitiveCount * 3];
-                mesh.IndexBuffer.GetData<short>(triangles);
+                mesh.IndexBuffer.GetData<short>(part.StartIndex * sizeof(short), triangles, 0, triangles.Length);
                 for (int i = 0; i < triangles.Length; i += 3)
                 {
                     TriangleVertexIndices triangle;

@@ -258,6 +258,18 @@ namespace BrikWars
                     {
                         case 1:
                         {
+                            // version 2 put the custom shader on the parts: draw them with a basic effect again
+                            foreach (ModelMeshPart part in mesh.MeshParts)
+                            {
+                                if (!(part.Effect is BasicEffect))
+                                {
+                                    if (BasicEffect == null)
+                                    {
+                                        BasicEffect = new BasicEffect(GraphicsDevice, null);
+                                    }
+                                    part.Effect = BasicEffect;
+                                }
+                            }
                             foreach (BasicEffect effect in mesh.Effects)
                             {
                                 effect.Alpha = alpha;

@@ -148,6 +148,7 @@ namespace BrikWars {
 
 		private void NewMPServer() {
 			 SetupBattle();
+			 playerCount = 0;
 			 BWGame.network.AddListener(this);
 			 BWGame.network.StartMP();
 			 waitingStart = true;

@@ -486,13 +486,17 @@ namespace BrikWars
         public void Unpack(string packedString)
         {
             Quads.Clear();
+            foreach (ModelComponent prop in props.ToArray())
+            {
+                RemoveProp(prop);
+            }
             props.Clear();
             string[] split = packedString.Split(';');
             Stack<string> watch = new Stack<string>(split.Reverse());
             DefaultTextureFile = watch.Pop();//default texture
             int gridSize = int.Parse(watch.Pop());//grid size
-            int zScale = int.Parse(watch.Pop());//zscale
-            int xScale = int.Parse(watch.Pop());//xscale
+            float zScale = float.Parse(watch.Pop());//zscale
+            float xScale = float.Parse(watch.Pop());//xscale
             SetHeightMap(gridSize, zScale, xScale);
             for (int i = 0; i < gridSize; i++)
             {

@@ -514,12 +514,12 @@ namespace BrikWars
                 foreach (ModelComponent m in scenario.Terrain.props)
                 {
                     float? test = selector.DoesCursorSelect(m);
+                    if (test == null)
+                    {
+                        continue;
+                    }
                     if (distance != null)
                     {
-                        if (test == null)
-                        {
-                            continue;
-                        }
                         if (!(test < distance))
                         {
                             continue;

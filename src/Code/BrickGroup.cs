@@ -302,7 +302,8 @@ namespace BrikWars
 
                         Vector3 position = speed * time;
 
-                        float height = Terrain.HeightMap.GetHeight(position.X, position.Z);
+                        Vector3 world = Vector3.Transform(position, component.World);
+                        float height = component.Y - Terrain.HeightMap.GetHeight(world.X, world.Z);
 
                         if (position.Y > height)
                         {

@@ -444,13 +444,14 @@ namespace BrikWars
         public void Clear()
         {
             this.Options.Clear();
+            this.selectedOption = 0;
         }
 
         public string ClickNext()
         {
             if (this.Options.Count == 0)
             {
-                this.selectedOption = -1;
+                this.selectedOption = 0;
                 return "";
             }
             this.selectedOption += 1;

@@ -293,6 +293,10 @@ namespace BrikWars.Tests
                 game.Click(game.Item("Arial10", 680, 0, Array.FindIndex(props, f => f.EndsWith("tree.xnb")), true));
                 game.Click(action(1));
                 Assert.Equal("tree", terrain().props.Single().ModelName);
+                // a click on bare ground selects no prop, so Delete Prop keeps the tree
+                game.Click(game.OnScreen(camera, terrain().HeightMap.Grid2World(20, 20)));
+                game.Click(action(2));
+                Assert.Single(terrain().props);
 
                 game.Click(action(0));
                 game.Click(game.Item("Arial10", 680, 0, TerrainDB.TerrainTypes.Keys.ToList().IndexOf("grass"), true));

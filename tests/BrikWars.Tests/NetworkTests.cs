@@ -47,6 +47,17 @@ namespace BrikWars.Tests
             using (TestGame host = new TestGame())
             {
                 host.Click(host.Item("menu_large", 0, 80, 0, false));
+                // a wait for three players, cancelled after one joined, counts nobody in the next wait
+                host.Click(NewBattleItem(host, 7));
+                host.Click(NewBattleItem(host, 6));
+                using (TestGame early = JoinLocalHost())
+                {
+                    Pump(host, early, () => host.network.Players.Count == 1);
+                    host.Key(Keys.Escape);
+                    Assert.False(Waiting(host));
+                }
+                host.Click(NewBattleItem(host, 7));
+                host.Click(NewBattleItem(host, 7));
                 host.Click(NewBattleItem(host, 6));
                 Assert.Equal(NetworkMode.Server, host.network.Mode);
                 Assert.False(host.battle.Enabled);

@@ -191,6 +191,10 @@ namespace BrikWars.Tests
             }
             Assert.Equal("3d10", buggy.Armour);
             Assert.Equal("1d10", buggy.ComponentArmour);
+            Assert.Equal(6, buggy.Cost);
+            buggy.ClearMesh(meshes["4079"]);
+            Assert.Equal(4, buggy.Cost);
+            buggy.AddMesh(meshes["4079"], Construct.ComponentType.Structure);
             buggy.AddMesh(meshes["gun"], Construct.ComponentType.Weapon);
             buggy.AddMesh(meshes["wheel_fl"], Construct.ComponentType.Weapon);
             buggy.SetWeapon("Gun");
@@ -202,6 +206,74 @@ namespace BrikWars.Tests
             Assert.Equal(1.5f, buggy.HitPoints);
             buggy.Hit(null, 1.4f);
             Assert.Equal(0, buggy.WeaponLevel);
+        }
+
+        [Fact]
+        public void ATurnedBrickIsPickedOverItsWholeTurnedShape()
+        {
+            Construct buggy = NewBuggy(null);
+            buggy.Rotate(MathHelper.ToRadians(45));
+            // on top of the front left wheel, outside the box of the wheel's two turned corners
+            Vector3 onWheel = new Vector3(16.97f, 24, 104.65f);
+            camera.Position = onWheel + new Vector3(0, 400, 40);
+            camera.Target = onWheel;
+            Mouse.X = game.GraphicsDevice.Viewport.Width / 2;
+            Mouse.Y = game.GraphicsDevice.Viewport.Height / 2;
+            Mouse.NextFrame();
+            Assert.Equal("wheel_fl", new Selector(game.GraphicsDevice, camera).GetMeshSelect(buggy).Name);
+        }
+
+        [Fact]
+        public void AComponentIsScaledAlongItsOwnTurnedAxes()
+        {
+            TransformableComponent component = new TransformableComponent(game);
+            component.Turn(0, MathHelper.ToRadians(90), 0);
+            component.Resize(2, 1, 1);
+            Assert.Equal(2f, Vector3.Transform(new Vector3(1, 0, 0), component.World).Length(), 3);
+        }
+
+        [Fact]
+        public void ExplodedBricksEndOnTheTerrainAroundTheUnitNotBelowIt()
+        {
+            for (int i = 0; i < 10; i++)
+            {
+                for (int j = 0; j < 10; j++)
+                {
+                    flat.HeightMap.SetHeight(i, j, i == 5 && j == 5 ? 0 : 40);
+                }
+            }
+            Minifig fig = NewMinifig(null, "Pistol");
+            fig.Position = flat.HeightMap.Grid2World(5, 5);
+            fig.Explode();
+            for (int frame = 0; frame < 100; frame++)
+            {
+                fig.UpdateAnimations(new GameTime(TimeSpan.FromSeconds(frame / 50.0), TimeSpan.FromSeconds(0.02)));
+            }
+            foreach (ModelComponent brick in fig.Bricks.Values)
+            {
+                Matrix bone = brick.Model.Bones[0].Transform * brick.World;
+                Vector3 origin = Vector3.Transform(Vector3.Zero, bone);
+                float center = Vector3.Transform(brick.Model.Meshes[0].BoundingSphere.Center, bone).Y;
+                Assert.True(center >= flat.HeightMap.GetHeight(origin.X, origin.Z) - 0.5f, brick.ModelName + " below the terrain");
+            }
+        }
+
+        [Fact]
+        public void ATerrainUnpacksItsFractionalScalesInPlaceOfItsOldProps()
+        {
+            using (TestGame scenery = new TestGame())
+            {
+                Terrain terrain = new Terrain(scenery, new Camera(scenery.GraphicsDevice));
+                terrain.DefaultTextureFile = "grass";
+                scenery.Components.Add(terrain);
+                terrain.SetHeightMap(4, 10, 12.5f);
+                terrain.AddProp("tree", 1, 1);
+                string packed = terrain.Pack();
+                terrain.Unpack(packed);
+                Assert.Equal(12.5f, terrain.HeightMap.XScale);
+                Assert.Equal(packed, terrain.Pack());
+                Assert.Single(scenery.Components.OfType<ModelComponent>(), prop => prop.ModelName == "tree");
+            }
         }
 
         [Fact]
@@ -264,6 +336,26 @@ namespace BrikWars.Tests
             Assert.Equal("BrikWars", item.CurrentOptionText());
             item.SelectByValue("9");
             Assert.Equal("BrikWars", item.CurrentOptionText());
+            item.Clear();
+            item.ClickNext();
+            item.Add("3", "Only");
+            Assert.Equal("3", item.CurrentOptionValue());
+            item.Add("4", "More");
+            item.ClickNext();
+            item.Clear();
+            item.Add("5", "Refilled");
+            Assert.Equal("Refilled", item.CurrentOptionText());
+        }
+
+        [Fact]
+        public void AUnitDrawnWithBrikWarsShadersDrawsWithXnaShadersAgain()
+        {
+            Minifig fig = NewMinifig(null, "Pistol");
+            camera.Position = new Vector3(0, 100, 300);
+            GameTime time = new GameTime(TimeSpan.Zero, TimeSpan.Zero);
+            fig.Draw(time, 1f, 0.5f, ShaderMode.High);
+            fig.Draw(time, 1f, 0.5f, ShaderMode.Basic);
+            Assert.All(fig.Bricks["Torso"].Model.Meshes[0].Effects, effect => Assert.IsType<BasicEffect>(effect));
         }
 
         [Fact]

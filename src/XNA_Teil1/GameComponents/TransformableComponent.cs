@@ -238,7 +238,7 @@ namespace BrikWars
 
         private void SetWorld()
         {
-            _world = _rotation * _scale * _translation;
+            _world = _scale * _rotation * _translation;
         }
     }
 }

@@ -68,9 +68,10 @@ namespace BrikWars
                 {
                     if (component.BoundingBoxes.ContainsKey(mesh))
                     {
-                        Vector3 transformedMin = Vector3.Transform(component.BoundingBoxes[mesh].Min, component.World);
-                        Vector3 transformedMax = Vector3.Transform(component.BoundingBoxes[mesh].Max, component.World);
-                        BoundingBox scaledBox = new BoundingBox(transformedMin, transformedMax);
+                        Vector3[] corners = component.BoundingBoxes[mesh].GetCorners();
+                        for (int i = 0; i < corners.Length; i++)
+                            corners[i] = Vector3.Transform(corners[i], component.World);
+                        BoundingBox scaledBox = BoundingBox.CreateFromPoints(corners);
                         float? result = cursorRay.Intersects(scaledBox);
                         if (result.HasValue
                             && (smallestSelect == null || result < smallestSelect))

@@ -392,6 +392,7 @@ namespace BrikWars
                 Components.Add(selectedMesh, componentType);
             }
             ConstructModel.HighLightMesh(selectedMesh, ComponentColor(componentType));
+            UpdateCP();
         }
 
         Color ComponentColor(ComponentType componentType)
@@ -415,6 +416,7 @@ namespace BrikWars
                 Components.Remove(selectedMesh);
             }
             ConstructModel.HighLightRemove(selectedMesh);
+            UpdateCP();
         }
 
         public int ComponentCount(ComponentType componentType)
