@@ -38,7 +38,7 @@ namespace BrikWars
             bool alive = false;
             foreach(BrickGroup u in Units)
             {
-                if(u.UnitType == 0)
+                if(u.UnitType == BrickGroup.UNIT_Minifig)
                 {
                     //if Minifig
                     if(u.HitPoints > 0)
@@ -78,13 +78,13 @@ namespace BrikWars
                         data.ModelParts.Add(part, pdata);
                     }
 
-                    if (unit.UnitType == 0)
+                    if (unit.UnitType == BrickGroup.UNIT_Minifig)
                     {
                         Minifig m = (Minifig)unit;
                         data.Type = m.Type.UnitType;
                         data.Weapon = m.WeaponType; 
                     }
-                    if (unit.UnitType == 1)
+                    if (unit.UnitType == BrickGroup.UNIT_Construct)
                     {
                         Construct c = (Construct)unit;
                         data.Weapon = c.WeaponType;
@@ -117,14 +117,14 @@ namespace BrikWars
                     unitName = data.Name;
                     switch (data.UnitType)
                     {
-                        case 0:
+                        case BrickGroup.UNIT_Minifig:
                             unitType = data.Type;
                             type = ItemStatsDB.UnitTypes[unitType];
                             unit = new Minifig(army, type, unitName, game, terrain, minifigCamera);
                             weapon = data.ModelParts["Weapon"].ModelFile;
                             ((Minifig)unit).SetWeapon(ModelDBXml.Weapons[weapon]);
                             break;
-                        case 1:
+                        case BrickGroup.UNIT_Construct:
                             unit = new Construct(army,game, terrain, constructCamera, unitName);
                             break;
                         default:
@@ -138,7 +138,7 @@ namespace BrikWars
                         unit.Bricks[part].ColorTint = pdata.Color;
                     }
 
-                    if (data.UnitType == 1)
+                    if (data.UnitType == BrickGroup.UNIT_Construct)
                     {
                         weaponX = data.Weapon;
                         c = ((Construct)unit);

@@ -108,9 +108,9 @@ namespace BrikWars
                         if (armyList.SelectedItem > -1)
                         {
                             BrickGroup unit = currentArmy.Units[armyList.SelectedItem];
-                            if(unit.UnitType == 0)   // Minifig
+                            if(unit.UnitType == BrickGroup.UNIT_Minifig)
                                 BWGame.MinifigEditor((Minifig)unit);   
-                            else if(unit.UnitType == 1)  // Construct
+                            else if(unit.UnitType == BrickGroup.UNIT_Construct)
                                 BWGame.ConstructEditor((Construct)unit);
                         }
                         break;

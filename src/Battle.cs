@@ -454,7 +454,7 @@ namespace BrikWars
 				else if (GamePhase.CurrentPhase == GamePhase.Phase.Action)
 				{
 					float dist = (selectedUnit.Position - selectedConstruct.Position).Length();
-					float diff = (dist - selectedConstruct.BoundingSphere.Radius - selectedUnit.BoundingSphere.Radius) / 90;  //on a 1 to 10 scale to match weapon range
+					float diff = (dist - selectedConstruct.BoundingSphere.Radius - selectedUnit.BoundingSphere.Radius) / GameRules.Distance;  //on a 1 to 10 scale to match weapon range
 					if (diff > 1)
 					{
 						GameRules.AttackResults result = new GameRules.AttackResults();
@@ -826,7 +826,7 @@ namespace BrikWars
 					Vector3 dist = position - selectedUnit.PosAtStartOfTurn;
 					dist.Y = 0;
 					float random = Dice.Roll(selectedUnit.MovePerTurn);
-					if (dist.Length() > (random * 90))
+					if (dist.Length() > (random * GameRules.Distance))
 					{
 						allowed = false;
 					}
@@ -943,7 +943,7 @@ namespace BrikWars
 					{
 						startPosition = selectedUnit.PosAtStartOfTurn;
 						maxRandom = Dice.RollMax(selectedUnit.MovePerTurn);
-						scenario.Terrain.ShadeQuads(startPosition, maxRandom * 90, Color.Blue);
+						scenario.Terrain.ShadeQuads(startPosition, maxRandom * GameRules.Distance, Color.Blue);
 					}
 				}
 				//Shade any selected units weapon zones
@@ -951,7 +951,7 @@ namespace BrikWars
 				{
 					startPosition = selectedUnit.Position;
 					maxRandom = Dice.RollMax(selectedUnit.WeaponRange);
-					scenario.Terrain.ShadeQuads(startPosition, maxRandom * 90, Color.Red);
+					scenario.Terrain.ShadeQuads(startPosition, maxRandom * GameRules.Distance, Color.Red);
 				}
 
 			}

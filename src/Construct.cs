@@ -13,14 +13,14 @@ namespace BrikWars
         #region Constructor
         public Construct(Army parentArmy, BrikWars game, Terrain terrain, Camera camera, string Name) : base(parentArmy, game, terrain, camera, Name)
         {
-            this.UnitType = 1;
+            this.UnitType = UNIT_Construct;
             UpdateSizeAndHP();
 
         }
 
         public Construct(Construct copy) : base(copy)
         {
-            this.UnitType = 1;
+            this.UnitType = UNIT_Construct;
             SetModel(copy.ConstructModel.ModelName);
             foreach (KeyValuePair<ModelMesh, ComponentType> pair in copy.Components)
             {

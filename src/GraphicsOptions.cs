@@ -19,7 +19,7 @@ namespace BrikWars
         MenuSelectItem reflections;
 
         string saveFile = "options.xml";
-        public static int ShaderSetting = 1;
+        public static int ShaderSetting = ShaderMode.Basic;
 
         public static Color MyArmyColor = Color.Red;
         public static Color EnemyArmyColor = Color.Blue;
@@ -65,7 +65,7 @@ namespace BrikWars
         {
             try
             {
-                using (FileStream fs = File.OpenRead("options.xml"))
+                using (FileStream fs = File.OpenRead(saveFile))
                 {
                     StreamReader sr = new StreamReader(fs);
 

@@ -19,7 +19,7 @@ namespace BrikWars
         public Minifig(Army parentArmy, MinifigType type, string name, BrikWars game, Terrain terrain, Camera camera)
             : base(parentArmy, game, terrain, camera, name)
         {            
-            this.UnitType = 0;
+            this.UnitType = UNIT_Minifig;
             this.Type = type;
             HitPoints = 1;
 
@@ -30,7 +30,7 @@ namespace BrikWars
 
         public Minifig(Minifig copy) : base(copy)
         {
-            this.UnitType = 0;
+            this.UnitType = UNIT_Minifig;
             this.Type = copy.Type;
             this.WeaponInfo = copy.WeaponInfo;
 

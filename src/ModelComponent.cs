@@ -256,7 +256,7 @@ namespace BrikWars
                     }
                     switch(ShaderVersion)
                     {
-                        case 1:
+                        case ShaderMode.Basic:
                         {
                             // version 2 put the custom shader on the parts: draw them with a basic effect again
                             foreach (ModelMeshPart part in mesh.MeshParts)
@@ -285,7 +285,7 @@ namespace BrikWars
                                 effect.Projection = Camera.Projection;
                             }
                         }break;
-                        case 2:
+                        case ShaderMode.High:
                         {
                             foreach (ModelMeshPart effect in mesh.MeshParts)
                             {

@@ -44,12 +44,12 @@ namespace BrikWars
 
             foreach (BrickGroup bg in Army.Units)
             {
-                if (bg.UnitType == 1)//construct
+                if (bg.UnitType == BrickGroup.UNIT_Construct)
                 {
                     Minifig driver = null;
                     foreach (BrickGroup bg2 in Army.Units)
                     {
-                        if (bg2.UnitType == 0)//minifig
+                        if (bg2.UnitType == BrickGroup.UNIT_Minifig)
                         {
                             Minifig mf = (Minifig)bg2;
                             if (mf.Construct==null)
@@ -71,7 +71,7 @@ namespace BrikWars
             {
                 if (bg.HitPoints > 0)
                 {
-                    if ((bg.UnitType == 0 && ((Minifig)bg).Construct == null) || (bg.UnitType == 1 && ((Construct)bg).Driver != null))
+                    if ((bg.UnitType == BrickGroup.UNIT_Minifig && ((Minifig)bg).Construct == null) || (bg.UnitType == BrickGroup.UNIT_Construct && ((Construct)bg).Driver != null))
                     {
                         //Pick a target
                         Minifig target = null;
@@ -82,7 +82,7 @@ namespace BrikWars
                             {
                                 foreach (BrickGroup bg2 in a.Units)
                                 {
-                                    if (bg2.UnitType == 0)
+                                    if (bg2.UnitType == BrickGroup.UNIT_Minifig)
                                     {
                                         Minifig mf = (Minifig)bg2;
                                         if (mf.HitPoints > 0)
@@ -111,7 +111,7 @@ namespace BrikWars
                             float distance = dir.Length();
                             dir.Normalize();
 
-                            float moveamount = Math.Min(distance, Dice.Roll(bg.MovePerTurn) * (float)90);
+                            float moveamount = Math.Min(distance, Dice.Roll(bg.MovePerTurn) * GameRules.Distance);
 
                             Vector3 p = bg.Position;
                             DebugLog.Write("AI: "+bg.ToString() + " moving " + moveamount + " units (" + distance + ") " + bg.Position + " -> " + target.Position);
@@ -141,18 +141,18 @@ namespace BrikWars
         {
             foreach (BrickGroup bg in Army.Units)
             {
-                if (bg.UnitType == 0 && ((Minifig)bg).Construct == null)
+                if (bg.UnitType == BrickGroup.UNIT_Minifig && ((Minifig)bg).Construct == null)
                 {
                     ///////////////
                     //Could be do enter vehicles?
                     foreach (BrickGroup bg2 in Army.Units)
                     {
-                        if (bg2.UnitType == 1)//construct
+                        if (bg2.UnitType == BrickGroup.UNIT_Construct)
                         {
                             Construct target = (Construct)bg2;
                             float distance = (bg2.Position - bg.Position).Length();
                             float distGap = distance - bg.BoundingSphere.Radius - bg2.BoundingSphere.Radius;
-                            if (target.Driver == null && distGap < 90f)
+                            if (target.Driver == null && distGap < GameRules.Distance)
                             {
                                 DebugLog.Write("Could enter vehicle: " + bg.UnitDescription + "->" + target.UnitDescription);
                             }
@@ -167,11 +167,11 @@ namespace BrikWars
                     {
                         foreach (BrickGroup bg2 in a.Units)
                         {
-                            if (bg2.UnitType == 0)//minifig
+                            if (bg2.UnitType == BrickGroup.UNIT_Minifig)
                             {
                                 Minifig target = (Minifig)bg2;
                                 Vector3 dir = target.Position - bg.Position;
-                                float distance = dir.Length() / 90f;
+                                float distance = dir.Length() / GameRules.Distance;
                                 //Check in range and have made no action
                                 if (distance < Dice.RollMax(bg.WeaponRange) && !bg.UsedActionThisTurn)
                                 {

@@ -189,9 +189,9 @@ namespace BrikWars {
 				playerArmy.Name = "Player " + (playerCount + 1);
 				foreach (BrickGroup bg in Battle.armies[0].Units) {
 					BrickGroup newBG;
-					if (bg.UnitType == 0) {
+					if (bg.UnitType == BrickGroup.UNIT_Minifig) {
 						newBG = new Minifig((Minifig)bg);
-					} else if (bg.UnitType == 1) {
+					} else if (bg.UnitType == BrickGroup.UNIT_Construct) {
 						newBG = new Construct((Construct)bg);
 					} else
 						throw new Exception("Unknown unit type " + bg.GetType());
