@@ -399,8 +399,7 @@ namespace BrikWars
 				}
 
 				//Check for End of Phase
-				KeyboardState deltaState2 = GetDeltaKBState();
-				if (deltaState2.IsKeyDown(Keys.N))
+				if (deltaState.IsKeyDown(Keys.N))
 				{
 					if (Keyboard.GetState().IsKeyDown(Keys.LeftControl) || Keyboard.GetState().IsKeyDown(Keys.RightControl))
 					{
@@ -420,12 +419,11 @@ namespace BrikWars
 			KeyboardState deltaState = GetDeltaKBState();
 			if (deltaState.IsKeyDown(Keys.E))
 			{
-				EnterExitVehicle((selectedUnits)[0], selectedEnemyFig);
+				EnterExitVehicle(selectedUnits[0], selectedEnemyFig);
 				return;
 			}
 
-			KeyboardState keyState = GetDeltaKBState();
-			if (keyState.IsKeyDown(Keys.X) && GamePhase.CurrentPhase == GamePhase.Phase.Action)
+			if (deltaState.IsKeyDown(Keys.X) && GamePhase.CurrentPhase == GamePhase.Phase.Action)
 			{
 				//attack
 				PlayerAttack(selectedUnits, selectedEnemyFig, selectedTargetMesh);
@@ -919,7 +917,6 @@ namespace BrikWars
 				return;
 			}
 			currentlySelected = new List<BrickGroup> { newselectedUnit };
-			return;
 		}
 
 		public override void Draw(GameTime gameTime)

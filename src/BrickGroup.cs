@@ -251,7 +251,6 @@ namespace BrikWars
         {
             this.exploding = start;
             this.startExplosion = false;
-            return;
         }
 
         public void UpdateAnimations(GameTime gameTime)

@@ -78,7 +78,7 @@ namespace BrikWars
         public void OnScreenResUpdate()
         {
             _aspectRatio = _graphics.Viewport.AspectRatio;
-            _projection = Microsoft.Xna.Framework.Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45), _aspectRatio, 0.1f, 10000);
+            _projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45), _aspectRatio, 0.1f, 10000);
         }
 
         private Matrix _view;
@@ -223,7 +223,7 @@ namespace BrikWars
 
             if (Mouse.GetState().RightButton == ButtonState.Pressed)
             {
-                float yaw = (float)deltaMouse.X;
+                float yaw = deltaMouse.X;
                 RotateCamera(yaw * rotateSensitivity, 0);
             }
         }

@@ -195,7 +195,7 @@ namespace BrikWars
         public static int Random(int value)
         {
             rnd.GetBytes(randomNumber);
-            int result = Convert.ToInt32(256 * randomNumber[1] + randomNumber[0]);
+            int result = 256 * randomNumber[1] + randomNumber[0];
             return (result % value) + 1;
         }
     }

@@ -22,7 +22,6 @@ namespace BrikWars
             {
                 for (int j = 0; j < gridSize; j++)
                 {
-                    float[] point = new float[]{ i * noiseScale / gridSize, j * noiseScale / gridSize };
                     Height.Set(i, j, 0);
                 }
             }

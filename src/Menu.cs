@@ -187,7 +187,7 @@ namespace BrikWars
             backgroundC[0] = new Rgba32((float)(this.bgColor.B / 256.0),
                 (float)(this.bgColor.G / 256.0), 
                 (float)(this.bgColor.R / 256.0),
-                (float)0.4);
+                0.4f);
             this.backgroundTex.SetData<Rgba32>(backgroundC);
         }
 
@@ -209,7 +209,7 @@ namespace BrikWars
             {
                 // Drop shadow
                 batch.Draw(this.backgroundTex, 
-                    new Rectangle((int)Box.X + 2, (int)Box.Y + 2, (int)Box.Width, (int)Box.Height), 
+                    new Rectangle(Box.X + 2, Box.Y + 2, Box.Width, Box.Height), 
                     Color.Gray);
 
                 // fill
@@ -219,30 +219,30 @@ namespace BrikWars
 
                 // corners
                 batch.Draw(this.frameTL, 
-                    new Rectangle((int)Box.X - 4, (int)Box.Y - 4, 4, 4), 
+                    new Rectangle(Box.X - 4, Box.Y - 4, 4, 4), 
                     Color.White);
                 batch.Draw(this.frameTC,
-                    new Rectangle((int)Box.X, (int)Box.Y - 4, (int)Box.Width, 4),
+                    new Rectangle(Box.X, Box.Y - 4, Box.Width, 4),
                     Color.White);
                 batch.Draw(this.frameTR, 
-                    new Rectangle((int)Box.X + (int)Box.Width, (int)Box.Y - 4, 4, 4), 
+                    new Rectangle(Box.X + Box.Width, Box.Y - 4, 4, 4), 
                     Color.White);
 
                 batch.Draw(this.frameML,
-                    new Rectangle((int)Box.X - 4, (int)Box.Y, 4, (int)Box.Height),
+                    new Rectangle(Box.X - 4, Box.Y, 4, Box.Height),
                     Color.White);
                 batch.Draw(this.frameMR,
-                    new Rectangle((int)Box.X + (int)Box.Width, (int)Box.Y, 4, (int)Box.Height),
+                    new Rectangle(Box.X + Box.Width, Box.Y, 4, Box.Height),
                     Color.White);
 
                 batch.Draw(this.frameBL,
-                    new Rectangle((int)Box.X - 4, (int)Box.Y + (int)Box.Height, 4, 4),
+                    new Rectangle(Box.X - 4, Box.Y + Box.Height, 4, 4),
                     Color.White);
                 batch.Draw(this.frameBC,
-                    new Rectangle((int)Box.X, (int)Box.Y + (int)Box.Height, (int)Box.Width, 4),
+                    new Rectangle(Box.X, Box.Y + Box.Height, Box.Width, 4),
                     Color.White);
                 batch.Draw(this.frameBR,
-                    new Rectangle((int)Box.X + (int)Box.Width, (int)Box.Y + (int)Box.Height, 4, 4),
+                    new Rectangle(Box.X + Box.Width, Box.Y + Box.Height, 4, 4),
                     Color.White);
             }
 

@@ -46,8 +46,6 @@ namespace BrikWars
 
         
 
-        BoxModel box = new BoxModel();
-
         Dictionary<ModelMesh, Color> HighlightMeshes = new Dictionary<ModelMesh, Color>();
 
         List<ModelMesh> DeletedMeshes = new List<ModelMesh>();
@@ -294,8 +292,8 @@ namespace BrikWars
                                 ModelShader.Parameters["View"].SetValue(Camera.View);
                                 ModelShader.Parameters["Projection"].SetValue(Camera.Projection);
 
-                                Microsoft.Xna.Framework.Matrix InvTransWorldViewProjMatrix = Microsoft.Xna.Framework.Matrix.Transpose(meshWorld);
-                                ModelShader.Parameters["InvWVP"].SetValue(Microsoft.Xna.Framework.Matrix.Invert(InvTransWorldViewProjMatrix));
+                                Matrix worldTranspose = Matrix.Transpose(meshWorld);
+                                ModelShader.Parameters["InvWVP"].SetValue(Matrix.Invert(worldTranspose));
 
                                 ModelShader.Parameters["CameraPosition"].SetValue(Camera.Position);
 

@@ -544,7 +544,7 @@ namespace BrikWars
                         Vector2? pos = selector.DoesCursorSelectPlane();
                         if (pos != null)
                         {
-                            Vector3 newPos = new Vector3((float)pos.Value.X, scenario.Terrain.HeightMap.GetHeight(pos.Value.X, pos.Value.Y), (float)pos.Value.Y);
+                            Vector3 newPos = new Vector3(pos.Value.X, scenario.Terrain.HeightMap.GetHeight(pos.Value.X, pos.Value.Y), pos.Value.Y);
                             selectedModel.MoveTo(newPos);
                         }
                     }

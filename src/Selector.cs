@@ -32,7 +32,6 @@ namespace BrikWars
         /// </summary>
         public float? DoesCursorSelect(BrickGroup group)
         {
-            Ray cursorRay = CursorRay();
             float? smallestSelect = null;
             foreach (ModelComponent item in group.Bricks.Values)
             {
@@ -47,14 +46,10 @@ namespace BrikWars
         public float? DoesCursorSelect(ModelComponent model)
         {
             Ray cursorRay = CursorRay();
-            float? result;
-            {
-                // make a transformed bounding sphere with information gathered from modelcomontent
-                Vector3 center = Vector3.Transform(model.BoundingSphere.Center, model.World);
-                BoundingSphere scaledSphere = new BoundingSphere(center, model.BoundingSphere.Radius);
-                result = cursorRay.Intersects(scaledSphere);
-                return result;
-            }
+            // make a transformed bounding sphere with information gathered from modelcomontent
+            Vector3 center = Vector3.Transform(model.BoundingSphere.Center, model.World);
+            BoundingSphere scaledSphere = new BoundingSphere(center, model.BoundingSphere.Radius);
+            return cursorRay.Intersects(scaledSphere);
         }
 
         public ModelMesh GetMeshSelect(BrickGroup group)
@@ -88,17 +83,14 @@ namespace BrikWars
         public Vector2? DoesCursorSelectPlane()
         {
             Ray cursorRay = CursorRay();
-            float? result;
+            Plane plane = new Plane(new Vector3(0, 1, 0), 0f);
+            float? result = cursorRay.Intersects(plane);
+            if (result.HasValue)
             {
-                Plane plane = new Plane(new Vector3(0, 1, 0), 0f);
-                result = cursorRay.Intersects(plane);
-                if (result.HasValue)
-                {
-                    Vector3 pos3d = cursorRay.Position + cursorRay.Direction * (float)result.Value;
-                    return new Vector2(pos3d.X, pos3d.Z);
-                }
-                return null;
+                Vector3 pos3d = cursorRay.Position + cursorRay.Direction * result.Value;
+                return new Vector2(pos3d.X, pos3d.Z);
             }
+            return null;
         }
 
         public Point? DoesCursorSelectPointOnTerrain(Terrain terrain)
@@ -107,10 +99,9 @@ namespace BrikWars
         }
         public Point? DoesCursorSelectQuadOnTerrain(Terrain terrain)
         {
-            Point? result = SelectPointOnTerrain(terrain, 0.5f);
-            return result;
+            return SelectPointOnTerrain(terrain, 0.5f);
         }
-        private Point? SelectPointOnTerrain(Terrain terrain, Single offset)
+        private Point? SelectPointOnTerrain(Terrain terrain, float offset)
         {
             Ray cursorRay = CursorRay();
             // generate bounding spheres for each heightmap point
@@ -118,7 +109,7 @@ namespace BrikWars
             for (int i = 0; i < terrain.HeightMap.GridSize; i++)
                 for (int j = 0; j < terrain.HeightMap.GridSize; j++)
                 {
-                    Vector3 point = terrain.HeightMap.Grid2World(((float)i) + offset, ((float)j) + offset);
+                    Vector3 point = terrain.HeightMap.Grid2World(i + offset, j + offset);
                     BoundingSphere sphere = new BoundingSphere(point, terrain.HeightMap.XScale / 2);
                     bounds.Add(new Point(i, j), sphere);
                 }
@@ -148,7 +139,7 @@ namespace BrikWars
         {
             MouseState mouse = Mouse.GetState();
             // Convert our 2D mouse position to 3D
-            float mouseX = (float)mouse.X, mouseY = (float)mouse.Y;
+            float mouseX = mouse.X, mouseY = mouse.Y;
             Vector3 near = new Vector3(mouseX, mouseY, 0f), far = new Vector3(mouseX, mouseY, 1f);
             Matrix world = Matrix.CreateTranslation(0, 0, 0);
             Vector3 nearPoint = Device.Viewport.Unproject(near, Camera.Projection, Camera.View, world);

@@ -116,7 +116,7 @@ namespace BrikWars
                             Vector3 p = bg.Position;
                             DebugLog.Write("AI: "+bg.ToString() + " moving " + moveamount + " units (" + distance + ") " + bg.Position + " -> " + target.Position);
                             float moved = 0;
-                            float block = (float)22.5;
+                            float block = 22.5f;
                             while (moved < moveamount)
                             {
                                 float x = p.X + (moved * dir.X);

@@ -160,7 +160,6 @@ namespace BrikWars
                     }
                 }
             }
-            return;
         }
         private Vector3 GetQuadNormal(int i, int j, int corner)
         {

@@ -1,6 +1,0 @@
-namespace BrikWars
-{
-    public class BoxModel
-    {
-    }
-}
