@@ -109,7 +109,7 @@ namespace BrikWars
                 MinifigType type;
                 string weapon;
                 ModelPartData pdata;
-                string weaponX;
+                string weaponType;
 
                 Construct c;
                 foreach(UnitData data in Units)
@@ -140,9 +140,9 @@ namespace BrikWars
 
                     if (data.UnitType == BrickGroup.UNIT_Construct)
                     {
-                        weaponX = data.Weapon;
+                        weaponType = data.Weapon;
                         c = ((Construct)unit);
-                        c.SetWeapon(weaponX);
+                        c.SetWeapon(weaponType);
                         foreach (KeyValuePair<int, Construct.ComponentType> kvp in data.Components)
                         {
                             c.Components.Add(c.ConstructModel.Model.Meshes[kvp.Key], kvp.Value);

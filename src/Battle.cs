@@ -16,7 +16,7 @@ namespace BrikWars
 
 		Menu hudPhase;
 		Menu hudUnit;
-		Menu hudUnit2;
+		Menu hudTarget;
         Menu hudCombatResults;
 
         // End game 
@@ -91,24 +91,24 @@ namespace BrikWars
 			army.Name = "Computer";
 			army.AI = new SimpleAI(army, this);
 
-			BrickGroup unit2 = null;
+			BrickGroup aiUnit = null;
 			foreach (BrickGroup unit in playerArmy.Units)
 			{
-				unit2 = null;
+				aiUnit = null;
 				if (unit.UnitType == BrickGroup.UNIT_Minifig)
 				{
-					unit2 = new Minifig((Minifig)unit);
+					aiUnit = new Minifig((Minifig)unit);
 				}
 				else if (unit.UnitType == BrickGroup.UNIT_Construct)
 				{
-					unit2 = new Construct((Construct)unit);
+					aiUnit = new Construct((Construct)unit);
 				}
 				else
 				{
 					throw new Exception("Unknown unit type:" + unit.UnitType);
 				}
-				unit2.ParentArmy = army;
-				army.Units.Add(unit2);
+				aiUnit.ParentArmy = army;
+				army.Units.Add(aiUnit);
 			}
 			armies.Add(army);
 		}
@@ -234,11 +234,11 @@ namespace BrikWars
 			hudUnit.DrawBackground = true;
             hudUnit.Title = "Selected Unit";
 
-			hudUnit2 = CreateMenu(debugHudFont, MenuLocationX.Right, MenuLocationY.Middle, 180, 160);
-			hudUnit2.BackgroundColor = Color.LightGray;
-			hudUnit2.DisabledColor = Color.Black;
-			hudUnit2.DrawBackground = true;
-            hudUnit2.Title = "Selected Target";
+			hudTarget = CreateMenu(debugHudFont, MenuLocationX.Right, MenuLocationY.Middle, 180, 160);
+			hudTarget.BackgroundColor = Color.LightGray;
+			hudTarget.DisabledColor = Color.Black;
+			hudTarget.DrawBackground = true;
+            hudTarget.Title = "Selected Target";
 
             hudCombatResults = CreateMenu(debugHudFont, MenuLocationX.Left, MenuLocationY.Bottom, -1, 100);
             hudCombatResults.BackgroundColor = Color.LightGray;
@@ -658,17 +658,17 @@ namespace BrikWars
 				}
 			}
 
-			hudUnit2.Clear();
+			hudTarget.Clear();
 			if (selectedEnemyFig != null)
 			{
-				UpdateUnitHud(hudUnit2, selectedEnemyFig);
+				UpdateUnitHud(hudTarget, selectedEnemyFig);
 			}
 			if (selectedTargetMesh != null && selectedEnemyFig != null)
 			{
 				Construct eConst = (Construct)selectedEnemyFig;
 				if (eConst.Components.ContainsKey(selectedTargetMesh))
 				{
-					hudUnit2.Add("Component:" + eConst.Components[selectedTargetMesh].ToString());
+					hudTarget.Add("Component:" + eConst.Components[selectedTargetMesh].ToString());
 				}
 			}
 
@@ -784,7 +784,7 @@ namespace BrikWars
 		}
 
 		/// <summary>
-		/// Move a unit from one place to another if it is my array and we are in the correct phase
+		/// Move a unit from one place to another if it is my army and we are in the correct phase
 		/// </summary>
 		/// <param name="selectedUnit"></param>
 		private void UpdatePlayerMoveOwnUnit(BrickGroup selectedUnit)
@@ -810,10 +810,10 @@ namespace BrikWars
 				bool allowed = GameRules.CheckMove(this, selectedUnit, position, scenario, GamePhase);
 				if (allowed && GamePhase.SetupPhase)
 				{
-					float ygrid = position.X / scenario.Terrain.HeightMap.XScale;
-					float xgrid = position.Z / scenario.Terrain.HeightMap.XScale;
+					float gridX = position.X / scenario.Terrain.HeightMap.XScale;
+					float gridY = position.Z / scenario.Terrain.HeightMap.XScale;
 					var point = this.scenario.startPoints[Player];
-					if (ygrid <= point.Left || ygrid >= point.Right || xgrid <= point.Top || xgrid >= point.Bottom)
+					if (gridX <= point.Left || gridX >= point.Right || gridY <= point.Top || gridY >= point.Bottom)
 					{
 						allowed = false;
 					}
@@ -994,7 +994,7 @@ namespace BrikWars
 			}
 			if (selectedEnemyFig != null)
 			{
-				hudUnit2.Draw();
+				hudTarget.Draw();
 			}
             hudCombatResults.Draw();
 
@@ -1013,10 +1013,10 @@ namespace BrikWars
 					endText = "YOU LOST :(";
 				}
 
-				Vector2 textCenter = endgameFont.MeasureString(endText);
+				Vector2 textSize = endgameFont.MeasureString(endText);
 				Batch.Begin();
 				var viewport = GraphicsDevice.Viewport;
-				var position = new Vector2((viewport.Width - textCenter.X) / 2, (GraphicsDevice.Viewport.Height - textCenter.Y) / 2);
+				var position = new Vector2((viewport.Width - textSize.X) / 2, (GraphicsDevice.Viewport.Height - textSize.Y) / 2);
 				Batch.DrawString(endgameFont, endText, (position - new Vector2(2, 2)), Color.White);
 				Batch.DrawString(endgameFont, endText, (position + new Vector2(2, 2)), Color.Gray);
 				Batch.DrawString(endgameFont, endText, position, Color.Black);
@@ -1119,7 +1119,7 @@ namespace BrikWars
             //Absolute rotation for init so start of turn position is calced with respect to absolute rotation
             if(abs)
             {
-                unit.SetRotatation(rot);
+                unit.SetRotation(rot);
             }
             else
             {

@@ -185,7 +185,7 @@ namespace BrikWars
             }
         }
 
-        public void SetRotatation(float rot)
+        public void SetRotation(float rot)
         {
             if (NetworkEnabled)
             {
@@ -469,7 +469,7 @@ namespace BrikWars
             reflectionCamera.UpVector = this.Camera.UpVector;
             reflectionCamera.View = Matrix.CreateReflection(reflectionPlane) * reflectionCamera.View;
 
-            Color newColor = this.ColorTint;
+            Color oldColor = this.ColorTint;
             Dictionary<ModelComponent, Camera> oldCameras = new Dictionary<ModelComponent, Camera>();
             foreach (ModelComponent component in Bricks.Values)
             {
@@ -483,7 +483,7 @@ namespace BrikWars
                  component.DrawItem(gameTime, modelAlpha, 0.9f, .2f, shaderVersion);
             }
             
-            this.ColorTint = newColor;
+            this.ColorTint = oldColor;
             foreach (ModelComponent component in Bricks.Values)
             {
                  component.Camera = oldCameras[component];

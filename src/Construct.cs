@@ -292,7 +292,7 @@ namespace BrikWars
         {
             if (Driver != null)
             {
-                Driver.SetRotatation(ConstructModel.YRotation);
+                Driver.SetRotation(ConstructModel.YRotation);
                 Driver.Move(SeatPositionWorld);
             }
         }

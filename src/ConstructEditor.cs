@@ -86,13 +86,13 @@ namespace BrikWars
             constructList.BackgroundColor = Color.LightGray;
             constructList.DrawBackground = true;
             constructList.Title = "Model Files";
-            string[] filesTXT = Directory.GetFiles("Content/Models/Constructs/");
-            string arrayValueTXT;
-            foreach (string s in filesTXT)
+            string[] files = Directory.GetFiles("Content/Models/Constructs/");
+            string file;
+            foreach (string s in files)
             {
-                arrayValueTXT = s.Replace("Content/Models/Constructs/", "");
-                arrayValueTXT = arrayValueTXT.Replace(".xnb", "");
-                constructList.Add(arrayValueTXT);
+                file = s.Replace("Content/Models/Constructs/", "");
+                file = file.Replace(".xnb", "");
+                constructList.Add(file);
             }
 
             this.selector = new Selector(GraphicsDevice, camera);
@@ -147,7 +147,7 @@ namespace BrikWars
             }
             if (ConstructModel != null)
             {
-                MinifigModel.SetRotatation(ConstructModel.YRotation);
+                MinifigModel.SetRotation(ConstructModel.YRotation);
                 MinifigModel.Move(Construct.SeatPositionWorld);
             }
             base.Update(gameTime);
@@ -177,8 +177,8 @@ namespace BrikWars
             #region Sort out name
             if (statsMenu.SelectedItem == 0)
             {
-                Keys[] input2 = GetDeltaKBState().GetPressedKeys();
-                Construct.Name = statsMenu.Edit(Construct.Name, input2);
+                Keys[] pressedKeys = GetDeltaKBState().GetPressedKeys();
+                Construct.Name = statsMenu.Edit(Construct.Name, pressedKeys);
                 statsMenu.Set("< Name > " + Construct.Name, 0);
             }
             #endregion

@@ -56,12 +56,12 @@ namespace BrikWars
             return RollMax(count, type, adjustment);
         }
 
-        public static string Scale(string Roll, int multiplier)
+        public static string Scale(string dice, int multiplier)
         {
             string result = "";
 
             int count = 0, type = 0, adjustment=0;
-            Parse(Roll, ref count, ref type, ref adjustment);
+            Parse(dice, ref count, ref type, ref adjustment);
 
             int newcount = multiplier * count;
             int newtype = type;

@@ -50,9 +50,9 @@ namespace BrikWars {
 			}
 
 			if (GetDeltaMouseState().LeftButton == ButtonState.Pressed) {
-				int saved = mainMenu.MouseSelect();
+				int selected = mainMenu.MouseSelect();
 
-				switch (saved) {
+				switch (selected) {
 					case 0:
 						BWGame.StartGame();
 						break;

@@ -79,10 +79,10 @@ namespace BrikWars
             SetModel("Cape", "Cape");
         }
 
-        public void SetWeapon(WeaponInfo weapons)
+        public void SetWeapon(WeaponInfo weapon)
         {
-            SetModel("Weapon", weapons.File);
-            WeaponInfo = weapons;
+            SetModel("Weapon", weapon.File);
+            WeaponInfo = weapon;
         }
 
         public override void Hit(ModelMesh mesh, float damage)

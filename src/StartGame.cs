@@ -108,9 +108,9 @@ namespace BrikWars {
 
 
 			if (GetDeltaMouseState().LeftButton == ButtonState.Pressed) {
-				int saved = menu.MouseSelect();
+				int selected = menu.MouseSelect();
 
-				switch (saved) {
+				switch (selected) {
 					case 4:
 						NewSPBattle();
 						break;

@@ -390,17 +390,17 @@ namespace BrikWars
             if (!HeightMap.OnMap(point.X, point.Y))
                 return;
             Vector3 realpoint = HeightMap.Grid2World(point.X, point.Y);
-            ShadeVertex2(new Point(point.X - 1, point.Y - 1), realpoint, point, color);
-            ShadeVertex2(new Point(point.X - 1, point.Y), realpoint, point, color);
-            ShadeVertex2(new Point(point.X - 1, point.Y + 1), realpoint, point, color);
-            ShadeVertex2(new Point(point.X, point.Y - 1), realpoint, point, color);
-            ShadeVertex2(new Point(point.X, point.Y), realpoint, point, color);
-            ShadeVertex2(new Point(point.X, point.Y + 1), realpoint, point, color);
-            ShadeVertex2(new Point(point.X + 1, point.Y - 1), realpoint, point, color);
-            ShadeVertex2(new Point(point.X + 1, point.Y), realpoint, point, color);
-            ShadeVertex2(new Point(point.X + 1, point.Y + 1), realpoint, point, color);
+            ShadeQuadVertex(new Point(point.X - 1, point.Y - 1), realpoint, point, color);
+            ShadeQuadVertex(new Point(point.X - 1, point.Y), realpoint, point, color);
+            ShadeQuadVertex(new Point(point.X - 1, point.Y + 1), realpoint, point, color);
+            ShadeQuadVertex(new Point(point.X, point.Y - 1), realpoint, point, color);
+            ShadeQuadVertex(new Point(point.X, point.Y), realpoint, point, color);
+            ShadeQuadVertex(new Point(point.X, point.Y + 1), realpoint, point, color);
+            ShadeQuadVertex(new Point(point.X + 1, point.Y - 1), realpoint, point, color);
+            ShadeQuadVertex(new Point(point.X + 1, point.Y), realpoint, point, color);
+            ShadeQuadVertex(new Point(point.X + 1, point.Y + 1), realpoint, point, color);
         }
-        private void ShadeVertex2(Point thisPt, Vector3 realPoint, Point point, Color color)
+        private void ShadeQuadVertex(Point thisPt, Vector3 realPoint, Point point, Color color)
         {
             if (!RenderQuads.ContainsKey(thisPt))
                 return;
@@ -446,37 +446,37 @@ namespace BrikWars
         }
         public string Pack()
         {
-            List<object> watch = new List<object>();
-            watch.Add(DefaultTextureFile);//default texture
-            watch.Add(HeightMap.GridSize);//grid size
-            watch.Add(HeightMap.ZScale);//zscale
-            watch.Add(HeightMap.XScale);//xscale
+            List<object> values = new List<object>();
+            values.Add(DefaultTextureFile);//default texture
+            values.Add(HeightMap.GridSize);//grid size
+            values.Add(HeightMap.ZScale);//zscale
+            values.Add(HeightMap.XScale);//xscale
             for (int i = 0; i < HeightMap.GridSize; i++)
             {
                 for (int j = 0; j < HeightMap.GridSize; j++)
                 {
-                    watch.Add(HeightMap.Grid2World(i, j).Y);//height value
+                    values.Add(HeightMap.Grid2World(i, j).Y);//height value
                 }
             }
-            watch.Add(Quads.Count);
+            values.Add(Quads.Count);
             foreach (KeyValuePair<Point, TerrainQuad> pair in Quads)
             {
-                watch.Add(pair.Key.X);//point quad
-                watch.Add(pair.Key.Y);//point quad
-                watch.Add(pair.Value.TerrainTexture.Filename);//terrain texture for the quad
+                values.Add(pair.Key.X);//point quad
+                values.Add(pair.Key.Y);//point quad
+                values.Add(pair.Value.TerrainTexture.Filename);//terrain texture for the quad
             }
-            watch.Add(props.Count);
+            values.Add(props.Count);
             foreach (ModelComponent prop in props)
             {
-                watch.Add(prop.ModelName);
-                watch.Add(prop.ColorTint.PackedValue);
-                watch.Add(prop.X);
-                watch.Add(prop.Y);
-                watch.Add(prop.Z);
-                watch.Add(prop.YRotation);
+                values.Add(prop.ModelName);
+                values.Add(prop.ColorTint.PackedValue);
+                values.Add(prop.X);
+                values.Add(prop.Y);
+                values.Add(prop.Z);
+                values.Add(prop.YRotation);
             }
             StringBuilder strbld = new StringBuilder();
-            foreach (object obj in watch)
+            foreach (object obj in values)
             {
                 strbld.Append(obj.ToString() + ";");
             }
@@ -491,42 +491,42 @@ namespace BrikWars
             }
             props.Clear();
             string[] split = packedString.Split(';');
-            Stack<string> watch = new Stack<string>(split.Reverse());
-            DefaultTextureFile = watch.Pop();//default texture
-            int gridSize = int.Parse(watch.Pop());//grid size
-            float zScale = float.Parse(watch.Pop());//zscale
-            float xScale = float.Parse(watch.Pop());//xscale
+            Stack<string> values = new Stack<string>(split.Reverse());
+            DefaultTextureFile = values.Pop();//default texture
+            int gridSize = int.Parse(values.Pop());//grid size
+            float zScale = float.Parse(values.Pop());//zscale
+            float xScale = float.Parse(values.Pop());//xscale
             SetHeightMap(gridSize, zScale, xScale);
             for (int i = 0; i < gridSize; i++)
             {
                 for (int j = 0; j < gridSize; j++)
                 {
-                    HeightMap.SetHeight(i, j, float.Parse(watch.Pop()));
+                    HeightMap.SetHeight(i, j, float.Parse(values.Pop()));
                 }
             }
             UpdateVertexBuffer();
-            int count = int.Parse(watch.Pop());
+            int count = int.Parse(values.Pop());
             for (int i = 0; i < count; i++)
             {
                 Point point;
-                point.X = int.Parse(watch.Pop());
-                point.Y = int.Parse(watch.Pop());
+                point.X = int.Parse(values.Pop());
+                point.Y = int.Parse(values.Pop());
                 TerrainQuad quad = Quads[point];
-                string file = watch.Pop();
+                string file = values.Pop();
                 quad.TerrainTexture = TerrainDB.TerrainTypes[file];
             }
-            int propCount = int.Parse(watch.Pop());
+            int propCount = int.Parse(values.Pop());
             BrickGroup parent = new BrickGroup(null, BWGame, this, Camera, "props");
             for (int i = 0; i < propCount; i++)
             {
-                string model = watch.Pop();
+                string model = values.Pop();
                 ModelComponent prop = new ModelComponent(BWGame, Camera, model, parent);
-                prop.ColorTint.PackedValue = uint.Parse(watch.Pop());
-                float x = float.Parse(watch.Pop());
-                float heightMod = float.Parse(watch.Pop());
-                float z = float.Parse(watch.Pop());
+                prop.ColorTint.PackedValue = uint.Parse(values.Pop());
+                float x = float.Parse(values.Pop());
+                float heightMod = float.Parse(values.Pop());
+                float z = float.Parse(values.Pop());
                 prop.MoveTo(x, heightMod, z);
-                float rotation = float.Parse(watch.Pop());
+                float rotation = float.Parse(values.Pop());
                 prop.Turn(0, rotation, 0);
                 props.Add(prop);
                 BWGame.Components.Add(prop);
