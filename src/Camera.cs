@@ -97,9 +97,9 @@ namespace BrikWars
         /// <summary>
         /// Handles all changes to the camera.
         /// </summary>
-        /// <param name="x">Amount to move in world x</param>
-        /// <param name="y">Amount to move in world y</param>
-        /// <param name="z">Amount to move in world z</param>
+        /// <param name="moveX">Amount to move in world x</param>
+        /// <param name="moveY">Amount to move in world y</param>
+        /// <param name="moveZ">Amount to move in world z</param>
         public void MoveWorld(float moveX, float moveY, float moveZ)
         {
             _position.X += moveX;
@@ -116,9 +116,9 @@ namespace BrikWars
         /// <summary>
         /// Handles all changes to the camera.
         /// </summary>
-        /// <param name="x">Amount to move parallel with screen</param>
-        /// <param name="y">Amount to move perpendicular to screen</param>
-        /// <param name="z">Amount to move along view axis</param>
+        /// <param name="moveX">Amount to move parallel with screen</param>
+        /// <param name="moveY">Amount to move perpendicular to screen</param>
+        /// <param name="moveZ">Amount to move along view axis</param>
         public void MoveCamera(float moveX, float moveY, float moveZ)
         {
             Vector3 forward = _target - Position;
@@ -182,42 +182,35 @@ namespace BrikWars
                 MoveCamera(x, 0, 0);
             }
 
-            ks = Keyboard.GetState();
             if (ks.IsKeyDown(Keys.D))
             {
                 x = moveSensitivity;
                 MoveCamera(x, 0, 0);
             }
 
-            ks = Keyboard.GetState();
             if (ks.IsKeyDown(Keys.W))
             {
                 z = -moveSensitivity;
                 MoveCamera(0, 0, z);
             }
 
-            ks = Keyboard.GetState();
             if (ks.IsKeyDown(Keys.S))
             {
                 z = moveSensitivity;
                 MoveCamera(0, 0, z);
             }
 
-            ks = Keyboard.GetState();
             if (ks.IsKeyDown(Keys.Up))
                 Zoom(.9f);
 
-            ks = Keyboard.GetState();
             if (ks.IsKeyDown(Keys.Down))
                 Zoom(1.1f);
 
             Zoom(1f - deltaMouse.ScrollWheelValue / scrollSensitivity);
 
-            ks = Keyboard.GetState();
             if (ks.IsKeyDown(Keys.Left))
                 RotateAbout(5f);
 
-            ks = Keyboard.GetState();
             if (ks.IsKeyDown(Keys.Right))
                 RotateAbout(-5f);
 
