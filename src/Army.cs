@@ -230,11 +230,10 @@ namespace BrikWars
 
         public void SaveFile(string filename)
         {
-            FileStream fs = File.Create(filename + ".bwa");
-            PackTo(fs);
-            fs.Flush();
-            fs.Close();
-            fs.Dispose();
+            using (FileStream fs = File.Create(filename + ".bwa"))
+            {
+                PackTo(fs);
+            }
         }
 
 
@@ -255,9 +254,10 @@ namespace BrikWars
         {
             try
             {
-                FileStream fs = File.OpenRead(filename + ".bwa");
-                UnpackFrom(fs, terrain, minifigCamera, constructCamera);
-                fs.Dispose();
+                using (FileStream fs = File.OpenRead(filename + ".bwa"))
+                {
+                    UnpackFrom(fs, terrain, minifigCamera, constructCamera);
+                }
             }
             catch (Exception e)
             {

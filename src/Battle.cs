@@ -194,10 +194,6 @@ namespace BrikWars
 			{
 				StartBattle();
 			}
-			else
-			{
-				EndBattle();
-			}
 			foreach (var army in armies)
 			{
 				foreach (var unit in army.Units)
@@ -208,6 +204,10 @@ namespace BrikWars
 			if (scenario != null)
 			{
 				scenario.OnEnabled(Enabled);
+			}
+			if (!Enabled)
+			{
+				EndBattle();
 			}
 			base.OnEnabledChanged(sender, args);
 		}
@@ -823,7 +823,7 @@ namespace BrikWars
 				{
 					Vector3 dist = position - selectedUnit.PosAtStartOfTurn;
 					dist.Y = 0;
-					float random = Dice.Roll(selectedUnit.MovePerTurn);
+					float random = selectedUnit.MoveRolledThisTurn;
 					if (dist.Length() > (random * GameRules.Distance))
 					{
 						allowed = false;

@@ -20,6 +20,7 @@ namespace BrikWars
         public string Name;
         public Dictionary<string, ModelComponent> Bricks = new Dictionary<string,ModelComponent>();
         public Vector3 PosAtStartOfTurn;
+        public int MoveRolledThisTurn;
         public BoundingSphere BoundingSphere;
 
         public Army ParentArmy;
@@ -215,6 +216,7 @@ namespace BrikWars
         public void EndOfTurn()
         {
             this.PosAtStartOfTurn = this.Position;
+            this.MoveRolledThisTurn = Dice.Roll(this.MovePerTurn);
             this.UsedActionThisTurn = false;
         }
 

@@ -79,6 +79,7 @@ namespace BrikWars
         {
             _aspectRatio = _graphics.Viewport.AspectRatio;
             _projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45), _aspectRatio, 0.1f, 10000);
+            UpdateView();
         }
 
         private Matrix _view;

@@ -161,7 +161,7 @@ namespace BrikWars
                     int a = dice.IndexOfAny(new char[] { '+', '-' });
 
                     string dicecount = dice.Substring(0, d);
-                    count = int.Parse(dicecount);
+                    count = d == 0 ? 1 : int.Parse(dicecount);
 
                     if (a == -1)
                     {

@@ -102,6 +102,7 @@ namespace BrikWars
                     }
                 }
             }
+            xmlReader.Close();
         }
     }
     public class MinifigType

@@ -210,7 +210,7 @@ namespace BrikWars
                                 {
                                     Unit.Type = ItemStatsDB.UnitTypes["Unit"];
                                 }
-                                menu.Set("< Minifig Type > " + Unit.Type.UnitType, 0);
+                                menu.Set("< Minifig Type > " + Unit.Type.UnitType, 1);
                                 break;
                             }
                     }

@@ -322,8 +322,9 @@ namespace BrikWars
                         {
                             GraphicsDevice.RenderState.AlphaBlendEnable = false;
                             GraphicsDevice.RenderState.AlphaTestEnable = false;
-                            foreach (Effect effect in mesh.Effects)
+                            foreach (ModelMeshPart part in mesh.MeshParts)
                             {
+                                Effect effect = part.Effect;
                                 BasicEffect shader;
                                 
                                 if(effect.GetType() == typeof(BasicEffect))
@@ -337,6 +338,7 @@ namespace BrikWars
                                         BasicEffect = new BasicEffect(GraphicsDevice, null);
                                     }                                    
                                     shader = BasicEffect;
+                                    part.Effect = shader;
                                 }
             
                                 Color tint;

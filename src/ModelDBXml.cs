@@ -85,6 +85,7 @@ namespace BrikWars
                     }
                 }
             }
+            reader.Close();
         }
 
         public static BodyPart BodyPart(string partName)

@@ -74,7 +74,7 @@ namespace BrikWars
                 case Rotation:
                     break;
                 default:
-                    DebugLog.Write("Unknown network message:" + msg.ToArray());
+                    DebugLog.Write("Unknown network message:" + BitConverter.ToString(msg.ToArray()));
                     break;
             }
             msg.Position = 0;

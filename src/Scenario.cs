@@ -76,6 +76,7 @@ namespace BrikWars
                     }
                 }
             }
+            xmlReader.Close();
         }
 
         public void SaveToXML()
@@ -99,6 +100,12 @@ namespace BrikWars
                 xmlWriter.WriteAttributeString("height", kv.Value.Height.ToString());
                 xmlWriter.WriteEndElement();
             }
+
+            xmlWriter.WriteStartElement("background");
+            xmlWriter.WriteAttributeString("r", BackgroundColor.R.ToString());
+            xmlWriter.WriteAttributeString("g", BackgroundColor.G.ToString());
+            xmlWriter.WriteAttributeString("b", BackgroundColor.B.ToString());
+            xmlWriter.WriteEndElement();
 
             xmlWriter.WriteEndElement();
             xmlWriter.Close();

@@ -396,7 +396,7 @@ namespace BrikWars
                     selectedPoints.Clear();
                     break;
                 case 7:
-                    scenario.Terrain.SetHeightMap(32, 100, HeightSteps * 5);
+                    scenario.Terrain.SetHeightMap(int.Parse(sizeSelect.CurrentOptionValue()), 100, HeightSteps * 5);
                     break;
             }
         }

@@ -107,7 +107,7 @@ namespace BrikWars {
 
 
 
-			if (GetDeltaMouseState().LeftButton == ButtonState.Pressed) {
+			if (!waitingStart && GetDeltaMouseState().LeftButton == ButtonState.Pressed) {
 				int selected = menu.MouseSelect();
 
 				switch (selected) {

@@ -17,6 +17,7 @@ namespace BrikWars
         private Camera Camera;
         private Dictionary<Point, TerrainQuad> Quads = new Dictionary<Point, TerrainQuad>();
         private Dictionary<Point, TerrainQuad> RenderQuads = new Dictionary<Point, TerrainQuad>();
+        private Dictionary<Point, TerrainQuad> FlatQuads = new Dictionary<Point, TerrainQuad>();
         public List<ModelComponent> props = new List<ModelComponent>();
         public HeightMap HeightMap;
         private BasicEffect basiceffect;
@@ -110,6 +111,7 @@ namespace BrikWars
                     }
                 }
             }
+            FlatQuads = Quads.ToDictionary(pair => pair.Key, pair => new TerrainQuad(pair.Value));
             for (int i = 0; i < HeightMap.GridSize - 1; i++)
             {
                 for (int j = 0; j < HeightMap.GridSize - 1; j++)
@@ -165,9 +167,9 @@ namespace BrikWars
         {
             Vector3 normal = Vector3.Zero;
             Point index = new Point(i, j);
-            if (Quads.ContainsKey(index))
+            if (FlatQuads.ContainsKey(index))
             {
-                TerrainQuad quad = Quads[index];
+                TerrainQuad quad = FlatQuads[index];
                 Vector3 mynormal = quad.Normals[corner];
                 normal += mynormal;
                 if (corner == 0)//Make sure hard normal isnt counted twice

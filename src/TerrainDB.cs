@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -27,7 +28,7 @@ namespace BrikWars
                     info.Filename = xmlReader.GetAttribute("file");
                     info.Texture = game.Content.Load<Texture2D>(xmlReader.GetAttribute("texture"));
                     info.BumpMap = game.Content.Load<Texture2D>(xmlReader.GetAttribute("bumpmap"));
-                    info.Alpha = float.Parse(xmlReader.GetAttribute("alpha"));
+                    info.Alpha = float.Parse(xmlReader.GetAttribute("alpha"), CultureInfo.InvariantCulture);
                     terrainTypes.Add(info.Filename, info);
                 }
             }

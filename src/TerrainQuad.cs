@@ -21,6 +21,7 @@ namespace BrikWars
             {
                 Vertices.Add(new VertexPositionColorTexture(vert.Position, vert.Color, vert.TextureCoordinate));
             }
+            Normals.AddRange(copy.Normals);
         }
 
         public VertexPositionColorTexture[] GetVertexBuffer()
